@@ -10,7 +10,6 @@ using AutotuningModule.Properties;
 using AutotuningModule.AtCommand;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
-using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.UI;
 using System.Windows.Media;
 
@@ -91,7 +90,7 @@ namespace AutotuningModule
         public AtMotionData TuningMotionData { get; } = new AtMotionData();
         public AtMotionData TestMotionData { get; } = new AtMotionData();
         public AtConfigData ConfigData { get; set; } = new AtConfigData();
-        public ControlValue<DataSamplingPeriodTypes> DataSamplingPeriod { get; set; } = new ControlValue<DataSamplingPeriodTypes>(DataSamplingPeriodTypes.ms_0d5, DataSamplingPeriodTypes.ms_0d5, DataSamplingPeriodTypes.ms_4);
+        public ControlValue<DataSamplingPeriodTypes> DataSamplingPeriod { get; set; } = new ControlValue<DataSamplingPeriodTypes>(DataSamplingPeriodTypes.Period1, DataSamplingPeriodTypes.Period1, DataSamplingPeriodTypes.Period4);
 
         private Visibility _dbgDataVisibility = Visibility.Collapsed;
 
@@ -110,7 +109,7 @@ namespace AutotuningModule
         private bool _bServoEnabled = false;
         private bool _bAutotuningReady = false;
         private bool _bStarted = false;
-        private AtCommand.OperationStatusTypes _eAutotuningStatus = AtCommand.OperationStatusTypes.Initial;
+        private AtCommand.OperationStatusTypes _eAutotuningStatus = AtCommand.OperationStatusTypes.Idle;
         private bool _autotuningStateIdle = true;
         private readonly List<CAEItem> _posBuffer = new List<CAEItem>();
         private readonly List<CAEItem> _spdBuffer = new List<CAEItem>();
@@ -236,8 +235,8 @@ namespace AutotuningModule
             DataSamplingPeriod.RawValue = (DataSamplingPeriodTypes)rawValue;
             if (withDisplay)
             {
-                // The displayed period is kept within the range set in the constructor (0.5 ms to
-                // 4 ms codes). The raw value is stored unclamped.
+                // The displayed period is kept within the range set in the constructor (0.8 ms to
+                // 6.4 ms codes). The raw value is stored unclamped.
                 if (DataSamplingPeriod.RawValue > DataSamplingPeriod.Maximum)
                 {
                     DataSamplingPeriod.Display = DataSamplingPeriod.Maximum;
@@ -395,14 +394,40 @@ namespace AutotuningModule
 
         private void CountMeasuringExecutionTime(bool stop)
         {
+            if (false == _execTime.IsRunning)
+            {
+                return;
+            }
+
+            // One poll is the time since the previous count; the average times the count is the
+            // total at that previous count.
+            var elapsed = _execTime.Elapsed.TotalMilliseconds;
+            var poll = elapsed - (ExecAvg * ExecCount);
+            ExecCount = ExecCount + 1;
+            ExecElapsed = (long)elapsed;
+            ExecAvg = elapsed / ExecCount;
+            ExecMax = (ExecCount == 1) ? poll : Math.Max(ExecMax, poll);
+            ExecMin = (ExecCount == 1) ? poll : Math.Min(ExecMin, poll);
+
+            if (stop)
+            {
+                StopMeasuringExecutionTime();
+            }
         }
 
         private void StartMeasuringExecutionTime()
         {
+            ExecCount = 0;
+            ExecElapsed = 0;
+            ExecAvg = 0;
+            ExecMax = 0;
+            ExecMin = 0;
+            _execTime.Restart();
         }
 
         private void StopMeasuringExecutionTime()
         {
+            _execTime.Stop();
         }
         #endregion
 
@@ -619,9 +644,9 @@ namespace AutotuningModule
             {
                 if (SetProperty(ref _eAutotuningStatus, value, () => OperationStatus))
                 {
-                    // Only the Initial status counts as idle. Busy, Hold and Error all mark the
+                    // Only the Idle status counts as idle. Busy, Hold and Error all mark the
                     // state as not idle.
-                    if (OperationStatusTypes.Initial == _eAutotuningStatus)
+                    if (OperationStatusTypes.Idle == _eAutotuningStatus)
                     {
                         IsAutotuningStateIdle = true;
                     }
@@ -733,7 +758,7 @@ namespace AutotuningModule
         private void OneShotAction(object parameter)
         {
             OneShotCommands command = (OneShotCommands)parameter;
-            if (command == OneShotCommands.ResetAlarm)
+            if (command == OneShotCommands.AlarmReset)
             {
                 RequestResetAlarm();
             }
@@ -857,11 +882,11 @@ namespace AutotuningModule
             }
             else if (eCommand == AtCommandControl.ControlTypes.Hold)
             {
-
+                isSucceeded = SetControlHold(AtCommandControl.HoldModes.Mode1);
             }
             else if (eCommand == AtCommandControl.ControlTypes.Resume)
             {
-
+                isSucceeded = SetControlResume();
             }
             else
             {
@@ -1023,7 +1048,7 @@ namespace AutotuningModule
                     {
                         var pPeriod = GetDataSamplingPeriodValueMs();
                         // The time axis is the sample index times the sampling period in ms. For
-                        // example, with a 0.5 ms period the 10th sample (index 10) sits at 5.0 ms.
+                        // example, with a 0.8 ms period the 10th sample (index 10) sits at 8.0 ms.
                         // Speed reference and feedback are stored as received.
                         _spdBuffer.Add(new CAEItem(_spdBuffer.Count, _spdBuffer.Count * pPeriod, atCmdBuffer.SpeedReference, atCmdBuffer.SpeedFeedback));
                         // Position values arrive as increments and are summed into running totals,
@@ -1091,8 +1116,14 @@ namespace AutotuningModule
 
         public bool StartAutotuning(OperationCommandOptions eCommand)
         {
-            // This overload always returns false and starts nothing.
-            return false;
+            // Only the two run options start (or stop) a run, exactly as the view's buttons do.
+            if ((eCommand != OperationCommandOptions.AutotuningStart) && (eCommand != OperationCommandOptions.TestRunStart))
+            {
+                return false;
+            }
+
+            OperationAction(eCommand);
+            return true;
         }
 
         private bool GetMotion()
@@ -2373,10 +2404,10 @@ namespace AutotuningModule
             var bRet = GetAutotuningResult();
             if (bRet)
             {
-                // A phase counts as finished only when the drive reports Initial status and the
+                // A phase counts as finished only when the drive reports Idle status and the
                 // buffer is Empty. Both are needed so that samples still queued after the motion
                 // ends are drained into the graph before the sequence moves on.
-                if ((OperationStatus == OperationStatusTypes.Initial) && (BufferState == AtCommandBuffer.BufferState.Empty))
+                if ((OperationStatus == OperationStatusTypes.Idle) && (BufferState == AtCommandBuffer.BufferState.Empty))
                 {
                     done = true;
 
@@ -2414,6 +2445,26 @@ namespace AutotuningModule
         private bool RunAutotuningStop(ref bool done)
         {
             var bRet = SetControl(AtCommandControl.ControlTypes.Stop);
+            if (bRet)
+            {
+                done = true;
+            }
+            return bRet;
+        }
+
+        private bool RunAutotuningHold(ref bool done)
+        {
+            var bRet = SetControl(AtCommandControl.ControlTypes.Hold);
+            if (bRet)
+            {
+                done = true;
+            }
+            return bRet;
+        }
+
+        private bool RunAutotuningResume(ref bool done)
+        {
+            var bRet = SetControl(AtCommandControl.ControlTypes.Resume);
             if (bRet)
             {
                 done = true;
@@ -2698,7 +2749,7 @@ namespace AutotuningModule
         private void GraphControlCommandAction(object parameter)
         {
             GraphCommands command = (GraphCommands)parameter;
-            if (command == GraphCommands.SetGraphRange)
+            if (command == GraphCommands.SetDefaultRange)
             {
                 GraphViewModel.SetRange();
             }
@@ -2730,6 +2781,7 @@ namespace AutotuningModule
         {
             IsProcessWaitingIndicatorVisible = true;
             var eType = (GraphTypes)parameter;
+            GraphViewModel.GraphType = eType;
             SetRawDataList(eType);
             IsProcessWaitingIndicatorVisible = false;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq.Expressions;
 
 
 namespace AutotuningModule
@@ -28,5 +29,12 @@ namespace AutotuningModule
 			return false;
 		}
 
+		/// <summary>
+		/// Same as above, with the property named by an expression such as () => Property.
+		/// </summary>
+		protected bool SetProperty<T>(ref T field, T newValue, Expression<Func<T>> property)
+		{
+			return SetProperty(ref field, newValue, ((MemberExpression)property.Body).Member.Name);
+		}
 	}
 }

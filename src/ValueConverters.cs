@@ -1,4 +1,3 @@
-using DevExpress.Xpf.Bars;
 using System;
 using System.Globalization;
 using System.Windows.Data;
