@@ -1,6 +1,6 @@
 // A stand-in for DevExpress WPF, which no registry here serves: only the members this module
 // uses. Here: the XAML namespaces, and ribbon and bar items that show their items and values
-// as plain WPF controls.
+// as plain WPF controls, with the look of the controls they derive from.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -12,30 +12,19 @@ using System.Windows.Markup;
 
 namespace DevExpress.Xpf.Ribbon
 {
-    /// <summary>
-    /// Shows its items with the look of a plain ItemsControl.
-    /// </summary>
-    public abstract class RibbonItemsControl : ItemsControl
-    {
-        protected RibbonItemsControl()
-        {
-            DefaultStyleKey = typeof(ItemsControl);
-        }
-    }
-
-    public class RibbonControl : RibbonItemsControl
+    public class RibbonControl : ItemsControl
     {
     }
 
-    public class RibbonPageCategory : RibbonItemsControl
+    public class RibbonPageCategory : ItemsControl
     {
     }
 
-    public class RibbonPage : RibbonItemsControl
+    public class RibbonPage : ItemsControl
     {
     }
 
-    public class RibbonPageGroup : RibbonItemsControl
+    public class RibbonPageGroup : ItemsControl
     {
         public RibbonPageGroup()
         {
