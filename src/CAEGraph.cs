@@ -1,9 +1,11 @@
+using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using System.Windows.Threading;
 
 namespace AutotuningModule
 {
@@ -17,6 +19,7 @@ namespace AutotuningModule
         private readonly Polyline _actualLine = new Polyline { Stroke = Brushes.OrangeRed, StrokeThickness = 1.5 };
         private readonly Polyline _errorLine = new Polyline { Stroke = Brushes.SeaGreen, StrokeThickness = 1.0 };
         private CAEGraphViewModel _viewModel;
+        private bool _redrawPending;
 
         public CAEGraph()
         {
@@ -26,7 +29,7 @@ namespace AutotuningModule
             canvas.Children.Add(_actualLine);
             Content = canvas;
             DataContextChanged += OnDataContextChanged;
-            SizeChanged += (sender, e) => Redraw();
+            SizeChanged += (sender, e) => RequestRedraw();
         }
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -42,21 +45,35 @@ namespace AutotuningModule
                 _viewModel.PropertyChanged += OnRangeChanged;
                 _viewModel.Data.CollectionChanged += OnDataChanged;
             }
-            Redraw();
+            RequestRedraw();
         }
 
         private void OnRangeChanged(object sender, PropertyChangedEventArgs e)
         {
-            Redraw();
+            RequestRedraw();
         }
 
         private void OnDataChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            Redraw();
+            RequestRedraw();
+        }
+
+        /// <summary>
+        /// An append and the range it moves raise several changes at once; they share one redraw.
+        /// </summary>
+        private void RequestRedraw()
+        {
+            if (_redrawPending)
+            {
+                return;
+            }
+            _redrawPending = true;
+            Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(Redraw));
         }
 
         private void Redraw()
         {
+            _redrawPending = false;
             var command = new PointCollection();
             var actual = new PointCollection();
             var error = new PointCollection();
