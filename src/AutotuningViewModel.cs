@@ -721,9 +721,9 @@ namespace AutotuningModule
             {
                 _inertiaEstimationFlag = IsInertiaEstimationChecked;
                 _gainTuningFlag = IsGainTuningChecked;
-                // Autotuning start never includes the test run. A test run is started only by its
+                // Each phase follows its check box; the test run can also be started alone by its
                 // own command, with both tuning flags off.
-                _testRunFlag = false;
+                _testRunFlag = IsTestRunChecked;
                 StartAutotuning();
             }
             else if (command == OperationCommandOptions.AutotuningHold)
@@ -1095,10 +1095,8 @@ namespace AutotuningModule
             }
             else
             {
-                // At least one of the two tuning options must be checked. Both test-run and tuning
-                // starts pass through this check, because it reads the check boxes and not the
-                // flags set by the caller.
-                if (IsInertiaEstimationChecked || IsGainTuningChecked)
+                // At least one phase must be selected by the flags the caller has just set.
+                if (_inertiaEstimationFlag || _gainTuningFlag || _testRunFlag)
                 {
                     // The buffers are cleared on the UI thread before the run, so the graph is not
                     // rebound to stale samples.
@@ -2363,8 +2361,12 @@ namespace AutotuningModule
             if (bRet)
             {
                 done = true;
-                // Reading back the tuned gains marks the result as unsaved.
-                IsSaveRequired = true;
+                // Reading back the tuned gains marks the result as unsaved; a test run alone
+                // changes no gains.
+                if (_inertiaEstimationFlag || _gainTuningFlag)
+                {
+                    IsSaveRequired = true;
+                }
             }
 
             return bRet;

@@ -70,10 +70,15 @@ namespace AutotuningModule
         }
 
         /// <summary>
-        /// While locked (a run is streaming) the range follows every append.
+        /// While locked (a run is streaming) the range follows every append. Releasing the lock
+        /// first appends the samples still pending, so the range covers the end of the run.
         /// </summary>
         public void SetGraphLock(bool locked)
         {
+            if (!locked)
+            {
+                AppendNewItems();
+            }
             _locked = locked;
         }
 
