@@ -90,7 +90,7 @@ namespace AutotuningModule
 		/// <summary>
 		/// Widened to double before the +1, so 0xFFFFFFFF + 1 does not wrap: 4294967296 / 5.
 		/// </summary>
-		double _velKpTickFrequency = (AtConfigData.VelKpMax - AtConfigData.VelKpMin + 1) / FrequencyCountB;
+		double _velKpTickFrequency = (AtConfigData.VelKpMax - AtConfigData.VelKpMin + 1.0) / FrequencyCountB;
 		public double VelKpTickFrequency
 		{
 			get
@@ -104,7 +104,7 @@ namespace AutotuningModule
 		}
 		public ControlValue<uint> VelKp { get; set; } = new ControlValue<uint>(VelKpDef, VelKpMin, VelKpMax);
 
-		double _velKiTickFrequency = (AtConfigData.VelKiMax - AtConfigData.VelKiMin + 1) / FrequencyCountB;
+		double _velKiTickFrequency = (AtConfigData.VelKiMax - AtConfigData.VelKiMin + 1.0) / FrequencyCountB;
 		public double VelKiTickFrequency
 		{
 			get

@@ -122,13 +122,14 @@ namespace AutotuningModule
 		}
 		
 		/// <summary>
-		/// Scans from index 1, so the first sample counts only through the current limits, not by a
-		/// reset. Limits only widen; earlier extremes stay even after removals.
+		/// Recomputes the limits from the samples held: seeded from the first sample, then widened
+		/// by the rest; with no samples they are 0.
 		/// </summary>
 		public void SetMinMax()
 		{
 			if (this.Items.Count > 1)
 			{
+				SetMinMax(new CAEItem(0, 0.0, this.Items[0].Command, this.Items[0].Actual, this.Items[0].Error));
 				for (int i = 1; i < this.Items.Count; i++)
 				{
 					if (CommandMax < this.Items[i].Command)

@@ -13,7 +13,7 @@ namespace AutotuningModule
     public class ConverterBindableParameter : MarkupExtension
     {
         public Binding Binding { get; set; }
-        public BindingMode Mode { get; set; }
+        public BindingMode Mode { get; set; } = BindingMode.Default;
         public IValueConverter Converter { get; set; }
         public Binding ConverterParameter { get; set; }
 

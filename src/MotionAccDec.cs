@@ -27,10 +27,11 @@ namespace AutotuningModule
 			}
 			set
 			{
-				// A new speed changes the ms-to-rate mapping, so UsrCvt and IsChanged are
-				// recomputed although UsrVal stays the same.
+				// A new speed changes the ms-to-rate mapping, so RawCvt, UsrCvt and IsChanged are
+				// recomputed although RawVal and UsrVal stay the same.
 				if (SetProperty(ref _speedRpm, value, "SpeedRpm"))
 				{
+					RawCvt = Convert(RawVal);
 					UsrCvt = ConvertBack(UsrVal);
 					IsChanged = (UsrVal != RawCvt);
 				}
@@ -73,14 +74,14 @@ namespace AutotuningModule
 		#region Methods
 		protected override int Convert(int raw)
 		{
-			// Rate to ms: 4000 rpm at raw 4000 gives 1000 ms. A raw value of 0 divides to infinity
-			// before the cast.
+			// Rate to ms: 4000 rpm at raw 4000 gives 1000 ms. A raw value of 0 gives 0.
+			if (raw == 0) return 0;
 			return (int)Math.Round((double)_speedRpm / (double)raw * 1000.0);
 		}
 		protected override int ConvertBack(int usr)
 		{
-			// ms back to rate: 4000 / (1000 / 1000.0) = 4000. A usr of 0 gives infinity before the
-			// cast.
+			// ms back to rate: 4000 / (1000 / 1000.0) = 4000. A usr of 0 gives 0.
+			if (usr == 0) return 0;
 			return (int)Math.Round((double)(_speedRpm / (usr / 1000.0)));
 		}
 		#endregion

@@ -6,7 +6,7 @@ namespace AutotuningModule
     class SimpleIni
     {
         [DllImport("kernel32", EntryPoint = "WritePrivateProfileString")]
-        static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
+        static extern int WritePrivateProfileString(string section, string key, string val, string filePath);
         [DllImport("kernel32", EntryPoint = "GetPrivateProfileString")]
         static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
 

@@ -147,7 +147,10 @@ namespace AutotuningModule
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            double dValue = double.Parse((string)value);
+            double dValue;
+            // Text that does not parse is returned as is, leaving the binding to reject it.
+            if (!double.TryParse((string)value, out dValue))
+                return value;
             double dOffset = (int)parameter;
             // Casting to int truncates toward zero; parameter 0 yields a division by zero before
             // the cast.
@@ -168,7 +171,9 @@ namespace AutotuningModule
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            double dValue = double.Parse((string)value);
+            double dValue;
+            if (!double.TryParse((string)value, out dValue))
+                return value;
             // Fractional rpm is truncated by the int cast.
             return (int)MyUtility.ConvertPpsToRpm((int)parameter, dValue);
         }
@@ -189,7 +194,9 @@ namespace AutotuningModule
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            double dValue = double.Parse((string)value);
+            double dValue;
+            if (!double.TryParse((string)value, out dValue))
+                return value;
             int iValue = (int)parameter;
 
             // Inverse of Convert: "2000" with parameter 3000 gives 1500; "0" divides by zero and

@@ -86,26 +86,26 @@ namespace AutotuningModule.AtCommand
         {
             // Casting to short reads the low 16 bits as signed: 0xFFFF reads as -1.
             get { return (short)(((_data2) & FeedbackDataMask) >> FeedbackIndex); }
-            private set { _data2 = (short)((_data2 & ~FeedbackDataMask) | ((value << FeedbackIndex) & FeedbackDataMask)); }
+            private set { _data2 = (int)((_data2 & ~FeedbackDataMask) | ((value << FeedbackIndex) & FeedbackDataMask)); }
         }
 
         public short SpeedReference
         {
             // Example: _data2 = 0x00050003 gives a reference of 5 and a feedback of 3.
             get { return (short)(((_data2) & ReferenceDataMask) >> ReferenceIndex); }
-            private set { _data2 = (short)((_data2 & ~ReferenceDataMask) | ((value << ReferenceIndex) & ReferenceDataMask)); }
+            private set { _data2 = (int)((_data2 & ~ReferenceDataMask) | ((value << ReferenceIndex) & ReferenceDataMask)); }
         }
 
         public short PositionFeedback
         {
             get { return (short)(((_data3) & FeedbackDataMask) >> FeedbackIndex); }
-            private set { _data3 = (short)((_data3 & ~FeedbackDataMask) | ((value << FeedbackIndex) & FeedbackDataMask)); }
+            private set { _data3 = (int)((_data3 & ~FeedbackDataMask) | ((value << FeedbackIndex) & FeedbackDataMask)); }
         }
 
         public short PositionReference
         {
             get { return (short)(((_data3) & ReferenceDataMask) >> ReferenceIndex); }
-            private set { _data3 = (short)((_data3 & ~ReferenceDataMask) | ((value << ReferenceIndex) & ReferenceDataMask)); }
+            private set { _data3 = (int)((_data3 & ~ReferenceDataMask) | ((value << ReferenceIndex) & ReferenceDataMask)); }
         }
 
         /// <summary>

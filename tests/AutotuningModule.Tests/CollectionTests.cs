@@ -30,6 +30,15 @@ namespace AutotuningModule.Tests
             data.AddRange(new[] { new CAEItem(0, 0.0, 4, 3) });
             Assert.Equal(4, data.CommandMax);
             Assert.Equal(4, data.CommandMin);
+
+            data.Reset();
+            data.Add(new CAEItem(5, 0.0, 30, 25));
+            data.Add(new CAEItem(6, 0.8, 10, 8));
+            data.SetMinMax();
+            Assert.Equal(30, data.CommandMax);
+            Assert.Equal(10, data.CommandMin);
+            Assert.Equal(8, data.ActualMin);
+            Assert.Equal(2, data.ErrorMin);
         }
 
         [Fact]

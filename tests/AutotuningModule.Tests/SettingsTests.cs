@@ -46,6 +46,8 @@ namespace AutotuningModule.Tests
         public void DriveGainNarrowsItsSliderAndEditsAreChanges()
         {
             var config = new AtConfigData();
+            Assert.Equal(4294967296 / 5.0, config.VelKpTickFrequency);
+            Assert.Equal(4294967296 / 5.0, config.VelKiTickFrequency);
             config.SetPosKpValue(1000, true);
             Assert.Equal(900, config.PosKp.Minimum);
             Assert.Equal(1100, config.PosKp.Maximum);
