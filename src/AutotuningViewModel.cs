@@ -1207,7 +1207,6 @@ namespace AutotuningModule
             bRet = RequestAtCommand(ref atCmdMotion);
             if (bRet)
             {
-                bRet = true;
                 // After the write, the local raw values are replaced with what the drive echoed,
                 // so any limiting done by the drive shows up in the view.
                 DataSamplingPeriod.RawValue = (DataSamplingPeriodTypes)atCmdMotion.DataSamplingPeriod;

@@ -82,7 +82,7 @@ namespace AutotuningModule
 		{
 			// ms back to rate: 4000 / (1000 / 1000.0) = 4000. A usr of 0 gives 0.
 			if (usr == 0) return 0;
-			return (int)Math.Round((double)(_speedRpm / (usr / 1000.0)));
+			return (int)Math.Round(_speedRpm / (usr / 1000.0));
 		}
 		#endregion
 	}

@@ -21,7 +21,7 @@ namespace AutotuningModule
         /// </summary>
         public static double ConvertDataSamplingPeriodToMillisecond(int dataSamplingPeriod, double executionPeriod)
         {
-            return((double)Math.Pow(2.0, (double)dataSamplingPeriod) * executionPeriod);
+            return Math.Pow(2.0, dataSamplingPeriod) * executionPeriod;
         }
     }    
 }

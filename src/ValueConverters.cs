@@ -11,7 +11,7 @@ namespace AutotuningModule
         {
             // Unknown values come back null and are shown as "Undefined".
             string sType = EnumerationManager.GetDescription(typeof(AtCommand.DataSamplingPeriodTypes), (Enum)value, true);
-            return (sType == null) ? "Undefined" : sType; ;
+            return (sType == null) ? "Undefined" : sType;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -190,7 +190,7 @@ namespace AutotuningModule
             double dValue = ((int)value);
             int iValue = (int)parameter;
             // Value 0 gives infinity, which formats as the infinity symbol rather than a number.
-            return ((int)parameter / dValue * 1000.0).ToString("F0");            
+            return (iValue / dValue * 1000.0).ToString("F0");            
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {

@@ -94,7 +94,7 @@ namespace AutotuningModule.AtCommand
         public HoldModes Hold
         {
             // Example: _data2 = 0x20 gives (0x20 >> 4) & 3 = 2, that is Mode2.
-            get { return (HoldModes)((int)(_data2 >> CtrlHoldIndex) & CtrlHoldValMask); }
+            get { return (HoldModes)((_data2 >> CtrlHoldIndex) & CtrlHoldValMask); }
             // The shifted value is masked, so an out-of-range cast such as 5 stores as 5 & 3 = 1
             // and never reaches bit 6 or above.
             set { _data2 = (_data2 & ~(CtrlHoldRawMask)) | (((int)value << CtrlHoldIndex) & CtrlHoldRawMask); }

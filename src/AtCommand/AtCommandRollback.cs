@@ -31,7 +31,7 @@ namespace AutotuningModule.AtCommand
             get { return (Options)((_data1 >> RbkOptionIndex) & RbkOptionValMask); }
             // Undefined (4) masks to 0 and so stores as Rollback; the getter never returns
             // Undefined.
-            set { _data1 = (ushort)((_data1 & ~((ushort)RbkOptionRawMask)) | (((ushort)value << RbkOptionIndex) & RbkOptionRawMask)); }
+            set { _data1 = (ushort)((_data1 & ~RbkOptionRawMask) | (((ushort)value << RbkOptionIndex) & RbkOptionRawMask)); }
         }
     }
 }
