@@ -5,8 +5,8 @@ namespace AutotuningModule
 	public class AtConfigData : NotityPropertyBase
 	{
 		#region Data
-		private static readonly double FrequencyCountA = 10.0;
-		private static readonly double FrequencyCountB = 5.0;
+		private static readonly double FineTickCount = 10.0;
+		private static readonly double CoarseTickCount = 5.0;
 
 		public static string InertiaRatioName = "Inertia Ratio";
 		public static string InertiaRatioUnit = "";
@@ -36,7 +36,7 @@ namespace AutotuningModule
 		public static readonly uint VelKiMin = 0;
 		public static readonly uint VelKiMax = 0xFFFFFFFF;
 		public static readonly uint VelKiDef = 0;
-		public static string Unit = "";
+		public static string VelKiUnit = "";
 		#endregion
 
 
@@ -45,7 +45,7 @@ namespace AutotuningModule
 		/// Static operands make these initial tick spacings fixed at construction, e.g. (200 - 10 +
 		/// 1) / 10.0 = 19.1.
 		/// </summary>
-		double _inertiaRatioTickFrequency = (AtConfigData.InertiaRatioMax - AtConfigData.InertiaRatioMin + 1) / FrequencyCountA;
+		double _inertiaRatioTickFrequency = (AtConfigData.InertiaRatioMax - AtConfigData.InertiaRatioMin + 1) / FineTickCount;
 		public double InertiaRatioTickFrequency
 		{
 			get
@@ -59,7 +59,7 @@ namespace AutotuningModule
 		}
 		public ControlValue<int> InertiaRatio { get; set; } = new ControlValue<int>(InertiaRatioDef, InertiaRatioMin, InertiaRatioMax);
 
-		double _posKpTickFrequency = (AtConfigData.PosKpMax - AtConfigData.PosKpMin + 1) / FrequencyCountB;
+		double _posKpTickFrequency = (AtConfigData.PosKpMax - AtConfigData.PosKpMin + 1) / CoarseTickCount;
 		public double PosKpTickFrequency
 		{
 			get
@@ -73,7 +73,7 @@ namespace AutotuningModule
 		}
 		public ControlValue<ushort> PosKp { get; set; } = new ControlValue<ushort>(PosKpDef, PosKpMin, PosKpMax);
 
-		double _velWnTickFrequency = (AtConfigData.VelWnMax - AtConfigData.VelWnMin + 1) / FrequencyCountA;
+		double _velWnTickFrequency = (AtConfigData.VelWnMax - AtConfigData.VelWnMin + 1) / FineTickCount;
 		public double VelWnTickFrequency
 		{
 			get
@@ -90,7 +90,7 @@ namespace AutotuningModule
 		/// <summary>
 		/// Widened to double before the +1, so 0xFFFFFFFF + 1 does not wrap: 4294967296 / 5.
 		/// </summary>
-		double _velKpTickFrequency = (AtConfigData.VelKpMax - AtConfigData.VelKpMin + 1.0) / FrequencyCountB;
+		double _velKpTickFrequency = (AtConfigData.VelKpMax - AtConfigData.VelKpMin + 1.0) / CoarseTickCount;
 		public double VelKpTickFrequency
 		{
 			get
@@ -104,7 +104,7 @@ namespace AutotuningModule
 		}
 		public ControlValue<uint> VelKp { get; set; } = new ControlValue<uint>(VelKpDef, VelKpMin, VelKpMax);
 
-		double _velKiTickFrequency = (AtConfigData.VelKiMax - AtConfigData.VelKiMin + 1.0) / FrequencyCountB;
+		double _velKiTickFrequency = (AtConfigData.VelKiMax - AtConfigData.VelKiMin + 1.0) / CoarseTickCount;
 		public double VelKiTickFrequency
 		{
 			get
