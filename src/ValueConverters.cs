@@ -142,8 +142,8 @@ namespace AutotuningModule
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             double dValue = ((int)value) / 10.0;
-            double dOffset = (int)parameter;
-            return (dOffset * dValue).ToString("F0");
+            double dReferenceRevolution = (int)parameter;
+            return (dReferenceRevolution * dValue).ToString("F0");
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -151,10 +151,10 @@ namespace AutotuningModule
             // Text that does not parse is returned as is, leaving the binding to reject it.
             if (!double.TryParse((string)value, out dValue))
                 return value;
-            double dOffset = (int)parameter;
+            double dReferenceRevolution = (int)parameter;
             // Casting to int truncates toward zero; parameter 0 yields a division by zero before
             // the cast.
-            return (int)(dValue / dOffset * 10);
+            return (int)(dValue / dReferenceRevolution * 10);
         }        
     }
 
