@@ -284,7 +284,7 @@ namespace AutotuningModule
         public void Start()
         {
             StartOperationProcess(OperationSequences.Initialize);
-            SetRowDataList();
+            SetRawDataList();
         }
 
         public void Stop()
@@ -485,11 +485,11 @@ namespace AutotuningModule
                     // Zero means no alarm, and any other number is shown as the alarm code.
                     if (0 == _iServoAlarmNo)
                     {
-                        ShowNotification2("Servo Alarm reset.");
+                        ShowNotificationOnUiThread("Servo Alarm reset.");
                     }
                     else
                     {
-                        ShowNotification2(string.Format("Servo Alarm({0})", _iServoAlarmNo));
+                        ShowNotificationOnUiThread(string.Format("Servo Alarm({0})", _iServoAlarmNo));
                     }
                 }
             }
@@ -513,7 +513,7 @@ namespace AutotuningModule
                 {
                     SetControlEnabled();
                     var strText = _bServoEnabled ? "Servo ON" : "Servo OFF";
-                    ShowNotification2(strText);
+                    ShowNotificationOnUiThread(strText);
                 }
             }
         }
@@ -627,7 +627,7 @@ namespace AutotuningModule
                 {
                     SetControlEnabled();
                     var strText = _bAutotuningReady ? "Auto tuning is ready." : "Auto tuning is not ready.";
-                    ShowNotification2(strText);
+                    ShowNotificationOnUiThread(strText);
                 }
             }
         }
@@ -913,21 +913,21 @@ namespace AutotuningModule
             return bRet;
         }
 
-        private bool SetControlStart(bool inertiaEstimation, bool gainTuning, bool TestRun)
+        private bool SetControlStart(bool inertiaEstimation, bool gainTuning, bool testRun)
         {
             var bRet = false;
             var atCmdControl = new AtCommandControl();
 
             atCmdControl.JS = inertiaEstimation;
             atCmdControl.AS = gainTuning;
-            atCmdControl.TS = TestRun;
+            atCmdControl.TS = testRun;
             // All three mask bits are set, so every start flag is written in one command. Flags
             // not requested are explicitly cleared, not left as they were.
             atCmdControl.MJS = true;
             atCmdControl.MAS = true;
             atCmdControl.MTS = true;
             // Each flag and its mask must come back as sent, or the start is treated as failed.
-            if (RequestAtCommand(ref atCmdControl) && (atCmdControl.JS == inertiaEstimation) && atCmdControl.MJS && (atCmdControl.AS == gainTuning) && atCmdControl.MAS && (atCmdControl.TS == TestRun) && atCmdControl.MTS)
+            if (RequestAtCommand(ref atCmdControl) && (atCmdControl.JS == inertiaEstimation) && atCmdControl.MJS && (atCmdControl.AS == gainTuning) && atCmdControl.MAS && (atCmdControl.TS == testRun) && atCmdControl.MTS)
             {
                 bRet = true;
             }
@@ -1001,11 +1001,11 @@ namespace AutotuningModule
 
             if (bRet)
             {
-                ShowNotification2(string.Format("ROM {0} successful.", rollbackOption));
+                ShowNotificationOnUiThread(string.Format("ROM {0} successful.", rollbackOption));
             }
             else
             {
-                ShowNotification2(string.Format("ROM {0} failed.", rollbackOption));
+                ShowNotificationOnUiThread(string.Format("ROM {0} failed.", rollbackOption));
             }
 
             return bRet;
@@ -1543,7 +1543,7 @@ namespace AutotuningModule
                 {
                     if (_bufferOverflowed)
                     {
-                        ShowNotification2("Buffer overflowed.");
+                        ShowNotificationOnUiThread("Buffer overflowed.");
                     }
                 }
             }
@@ -1905,7 +1905,7 @@ namespace AutotuningModule
                     // an unexpected step, so it never stays locked.
                     IsStarted = true;
                     SetGraphLock(true);
-                    SetRowDataList();
+                    SetRawDataList();
 
                     _servoEnableRequested = true;
                     OperationStep = OperationStepTypes.ServoEnableRequest;
@@ -2762,7 +2762,7 @@ namespace AutotuningModule
         /// <returns></returns>
         private bool SetGraphAttribute()
         {
-            SetRowDataList();
+            SetRawDataList();
             GraphViewModel.SetSamplingPeriod(GetDataSamplingPeriodValueMs());
 
             return true;
@@ -2787,7 +2787,7 @@ namespace AutotuningModule
             IsProcessWaitingIndicatorVisible = false;
         }
 
-        private void SetRowDataList()
+        private void SetRawDataList()
         {
             SetRawDataList(GraphViewModel.GraphType);
         }
@@ -3095,7 +3095,7 @@ namespace AutotuningModule
         private void Show(DevExpress.Mvvm.INotification notification)
         {
             // The continuation runs on the context that was current when the toast was shown.
-            // ShowNotification2 makes that the UI thread.
+            // ShowNotificationOnUiThread makes that the UI thread.
             notification.ShowAsync().ContinueWith(OnNotificationShown, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
         }
         public void ShowCustom()
@@ -3115,7 +3115,7 @@ namespace AutotuningModule
             CustomNotificationText = text;
             ShowCustom();
         }
-        protected void ShowNotification2(string text)
+        protected void ShowNotificationOnUiThread(string text)
         {
             // Notifications are requested from the operation thread. Invoke blocks that thread
             // until the UI thread has created the toast.
